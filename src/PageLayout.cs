@@ -79,6 +79,30 @@ internal partial class PageLayout {
     private PageDisplayMode _PageDisplayMode;
 
     /// <summary>
+    /// Reads the page sizes of document, rounded to whole pixels, and lays the pages out one a row
+    /// at scale 1.
+    /// </summary>
+    internal PageLayout(PdfDocument document, Rectangle clientRectangle) {
+        _PdfDocument = document;
+        _ClientRectangle = clientRectangle;
+        _PageCount = document.PageCount;
+        _PageSizes = new int[_PageCount];
+        _PageHeights = new int[_PageCount];
+        _OriginalPageSizes = new int[_PageCount];
+        _OriginalPageHeights = new int[_PageCount];
+        _PageVerticalPositions = new int[_PageCount];
+        for (int index = 0; index < _PageCount; index++) {
+            _OriginalPageSizes[index] = (int)Math.Round(document.GetPageWidth(index));
+            _OriginalPageHeights[index] = (int)Math.Round(document.GetPageHeight(index));
+        }
+        _PageRectangles = new ArrayList();
+        _HorizontalBorder = 10;
+        _HorizontalSpace = 10;
+        _VerticalSpace = 10;
+        SetScaleInternal(1);
+    }
+
+    /// <summary>
     /// Accessors are synchronized so that concurrent subscribe and unsubscribe calls do not lose a
     /// delegate when the combined delegate is rebuilt.
     /// </summary>
@@ -100,6 +124,11 @@ internal partial class PageLayout {
         if (handler1 != null) {
             handler1(sender, args);
         }
+    }
+
+    private void UpdateVisibleArea(int rowHeight, int verticalPosition, int rowWidth, bool isCoverMode, int pagesPerRow) {
+        _ViewChangeArgs = new ViewChangeArgs(rowHeight, verticalPosition, rowWidth, isCoverMode, pagesPerRow);
+        OnViewChanged(this, _ViewChangeArgs);
     }
 
     internal long LastScrollTime {
@@ -193,6 +222,39 @@ internal partial class PageLayout {
         this.SetZoomLevelInternal(zoom);
     }
 
+    private void SetScaleInternal(float scale) {
+        Scale = scale;
+        switch (_PageDisplayMode) {
+            case PageDisplayMode.SinglePage:
+                SetScale(scale);
+                break;
+            case PageDisplayMode.FacingPage:
+                SetSingleScale(scale);
+                break;
+            case PageDisplayMode.CoverFacingPage:
+                SetEvenScale(scale);
+                break;
+        }
+    }
+
+    private void SetZoomLevelInternal(Zoom zoom) {
+        _Zoom = zoom;
+        ApplyZoomToPages(zoom);
+    }
+
+    /// <summary>
+    /// The factor that makes the page and a border on each side fill the client width, and for
+    /// FitPage also the page and one _VerticalSpace fit the client height.
+    /// </summary>
+    private float CalculateZoom(int pageIndex, Zoom zoom) {
+        float widthZoom = (float)(_ClientRectangle.Width - _HorizontalBorder * 2) / (float)_OriginalPageSizes[pageIndex];
+        if (zoom == Zoom.FitPage) {
+            float heightZoom = (float)(_ClientRectangle.Height - _VerticalSpace) / (float)_OriginalPageHeights[pageIndex];
+            return Math.Min(widthZoom, heightZoom);
+        }
+        return widthZoom;
+    }
+
     /// <summary>
     /// Records local wall-clock ticks, which LastScrollTime exposes. Differences between two values
     /// give elapsed time in 100-nanosecond units.
@@ -204,6 +266,29 @@ internal partial class PageLayout {
 
     internal void ScrollTo(int horizontalValue, int verticalValue, [MarshalAs(UnmanagedType.U1)] bool isVerticalChanged) {
         this.SetScrollPositionInternal(horizontalValue, verticalValue, isVerticalChanged);
+    }
+
+    /// <summary>
+    /// Lays out the row at the position for the display mode and keeps the clamped offsets. Only a
+    /// vertical change counts as a scroll for LastScrollTime.
+    /// </summary>
+    private void SetScrollPositionInternal(int horizontalPosition, int verticalPosition, bool isVerticalChanged) {
+        switch (_PageDisplayMode) {
+            case PageDisplayMode.SinglePage:
+                CalculateSinglePageLayout(ref horizontalPosition, ref verticalPosition);
+                break;
+            case PageDisplayMode.FacingPage:
+                CalculateFacingPageLayout(ref horizontalPosition, ref verticalPosition);
+                break;
+            case PageDisplayMode.CoverFacingPage:
+                CalculateCoverFacingPageLayout(ref horizontalPosition, ref verticalPosition);
+                break;
+        }
+        _HorizontalOffset = horizontalPosition;
+        _VerticalOffset = verticalPosition;
+        if (isVerticalChanged) {
+            MarkUpdateTime();
+        }
     }
 
     /// <summary>
@@ -276,6 +361,34 @@ internal partial class PageLayout {
             pageHeight = _VerticalSpace + possibleHeight;
         }
         return pageHeight;
+    }
+
+    /// <summary>
+    /// The other page of pageIndex's row, or -1 when the page is alone in its row.
+    /// </summary>
+    private int GetPreviousVisiblePageIndex(int pageIndex) {
+        int otherPageIndex = -1;
+        switch (_PageDisplayMode) {
+            case PageDisplayMode.FacingPage:
+                otherPageIndex = pageIndex ^ 1;
+                break;
+            case PageDisplayMode.CoverFacingPage:
+                if (pageIndex % 2 == 1) {
+                    otherPageIndex = pageIndex + 1;
+                }
+                else if (pageIndex > 0) {
+                    otherPageIndex = pageIndex - 1;
+                }
+                break;
+        }
+        if (otherPageIndex >= _PageCount) {
+            otherPageIndex = -1;
+        }
+        return otherPageIndex;
+    }
+
+    private Point GetPageOrigin(int pageIndex) {
+        return new Point(0, _PageVerticalPositions[pageIndex]);
     }
 
     /// <summary>
@@ -1122,7 +1235,8 @@ internal partial class PageLayout {
     /// the client area is centered in it, and the scroll position snaps to the row top.
     /// </summary>
     private void CalculateVerticalPairBorders(ref bool rightVisible, ref bool leftVisible, ref int leftSourceY, ref int rightSourceY, ref int leftHeight, ref int rightHeight, int spacing, int leftPageIndex, int rightPageIndex, ref int verticalPosition, ref int leftDestinationY, ref int rightDestinationY) {
-        int viewBottom = _ClientRectangle.Height + verticalPosition;
+        // viewBottom is measured from the top of the row, like pageVerticalPosition.
+        int viewBottom = _ClientRectangle.Height + verticalPosition - _PageVerticalPositions[leftPageIndex];
         int rowHeight;
         if (rightPageIndex != -1) {
             rowHeight = Math.Max(_PageHeights[leftPageIndex], _PageHeights[rightPageIndex]) + _VerticalSpace;

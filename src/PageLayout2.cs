@@ -52,8 +52,35 @@ internal partial class PageLayout2 {
 	private int _viewingWidth;
 	private int _maximumViewingWidth;
 	private float _zoomedScale;
+	private PageDisplayMode _pageDisplayMode;
 
 	#endregion
+
+	/// <summary>
+	/// Reads the page sizes of the document, rounded to whole pixels, and lays the pages out in the
+	/// display mode at scale 1.
+	/// </summary>
+	internal PageLayout2(ceTe.DynamicPDF.Viewer.PdfDocument document, System.Drawing.Rectangle viewportBounds, PageDisplayMode pageDisplayMode) {
+		_pdfDocument = document;
+		_viewportBounds = viewportBounds;
+		_pageDisplayMode = pageDisplayMode;
+		_numPages = document.PageCount;
+		_pageWidths = new int[_numPages];
+		_pageHeights = new int[_numPages];
+		_scaledPageWidths = new int[_numPages];
+		_scaledPageHeights = new int[_numPages];
+		_yOffsets = new int[_numPages];
+		for (int i=0;i<_numPages;i++){
+			_pageWidths[i] = (int)System.Math.Round(document.GetPageWidth(i));
+			_pageHeights[i] = (int)System.Math.Round(document.GetPageHeight(i));
+		}
+		_viewingLocations = new System.Collections.ArrayList();
+		_pageBorderWidth = 10;
+		_xDistanceBetweenPages = 10;
+		_yDistanceBetweenPages = 10;
+		FitScale = 1;
+		setScale(1);
+	}
 
 	internal long LastScrollLoad {
 		get { return _lastScrollLoad; }
@@ -128,6 +155,35 @@ internal partial class PageLayout2 {
 		setZoom(zoomLevel);
 	}
 
+	private void setScale(float scale){
+		switch (_pageDisplayMode) {
+			case PageDisplayMode.SinglePage:
+				layoutSingleColumn(scale);
+				break;
+			case PageDisplayMode.FacingPage:
+				layoutFacingPages(scale);
+				break;
+			case PageDisplayMode.CoverFacingPage:
+				layoutCoverPages(scale);
+				break;
+		}
+	}
+
+	private void setZoom(ceTe.DynamicPDF.Viewer.Zoom zoomLevel){
+		layoutSingleColumn(zoomLevel);
+	}
+
+	/// <summary>
+	/// The scale that makes the page and a border on each side fill the viewport width, and for
+	/// FitPage also the page and one gap fit the viewport height.
+	/// </summary>
+	private float getPageScale(int i, ceTe.DynamicPDF.Viewer.Zoom zoomLevel){
+		float scale = (float)(_viewportBounds.Width - _pageBorderWidth * 2) / _pageWidths[i];
+		if (zoomLevel == ceTe.DynamicPDF.Viewer.Zoom.FitPage)
+			scale = System.Math.Min(scale, (float)(_viewportBounds.Height - _yDistanceBetweenPages) / _pageHeights[i]);
+		return scale;
+	}
+
 	/// <summary>
 	/// Records the time of the last refresh.
 	/// </summary>
@@ -139,6 +195,48 @@ internal partial class PageLayout2 {
 
 	internal void RefitScale(int minimumWidth, int maximumViewingWidth, bool allowResizeToMinimumWidth){
 		calculateFitScale(minimumWidth, maximumViewingWidth, allowResizeToMinimumWidth);
+	}
+
+	/// <summary>
+	/// The viewing width is the viewport width, at most maximumViewingWidth, and raised to
+	/// minimumWidth when that is allowed. FitScale then shrinks from 1 until the widest page fits
+	/// in it between the borders.
+	/// </summary>
+	private void calculateFitScale(int minimumWidth, int maximumViewingWidth, bool allowResizeToMinimumWidth){
+		_minimumWidth = minimumWidth;
+		_maximumViewingWidth = maximumViewingWidth;
+		_allowResizeToMinimumWidth = allowResizeToMinimumWidth;
+		_viewingWidth = System.Math.Min(_viewportBounds.Width, maximumViewingWidth);
+		if (allowResizeToMinimumWidth && _viewingWidth < minimumWidth)
+			_viewingWidth = minimumWidth;
+
+		int widest = 0;
+		for (int i=0;i<_numPages;i++)
+			widest = System.Math.Max(widest, _pageWidths[i]);
+		FitScale = 1;
+		ShrinkScaleToFit(widest, _viewingWidth - _pageBorderWidth * 2);
+	}
+
+	/// <summary>
+	/// Finds the visible parts of the pages at the scroll position for the display mode. Both
+	/// values come back clamped.
+	/// </summary>
+	internal void LocatePages(ref int scrollX, ref int scrollY) {
+		switch (_pageDisplayMode) {
+			case PageDisplayMode.SinglePage:
+				locateSinglePage(ref scrollX, ref scrollY);
+				break;
+			case PageDisplayMode.FacingPage:
+				locateFacingPages(ref scrollX, ref scrollY);
+				break;
+			case PageDisplayMode.CoverFacingPage:
+				locateCoverPages(ref scrollX, ref scrollY);
+				break;
+		}
+	}
+
+	private void updateViewChange(int rowHeight, int scrollY, int rowWidth, bool coverMode, int pagesPerRow) {
+		_viewChange = new ViewChangeArgs(rowHeight, scrollY, rowWidth, coverMode, pagesPerRow);
 	}
 
 	/// <summary>
@@ -426,7 +524,9 @@ internal partial class PageLayout2 {
 		}
 
 		this._topPageIndex = index;
+		this._middlePageIndex = -1;
 		this._bottomPageIndex = index;
+		updateViewChange(_scaledPageHeights[index] + _yDistanceBetweenPages, scrollY, _scaledPageWidths[index] + _pageBorderWidth * 2, false, 1);
 	}
 
 	/// <summary>

@@ -5,6 +5,12 @@ internal class TreeNode
     private bool marked;
     private TreeNode parent;
 
+    internal TreeNode(Record record, Tag tag)
+    {
+        this.record = record;
+        this.tag = tag;
+    }
+
     internal Record Record
     {
         get { return record; }
@@ -33,4 +39,12 @@ internal class TreeNode
     {
         parent = node;
     }
+}
+
+internal class Record
+{
+}
+
+internal class Tag
+{
 }

@@ -1,0 +1,7 @@
+namespace ceTe.DynamicPDF.Viewer {
+
+    internal enum Orientation {
+        Portrait,
+        Landscape
+    }
+}

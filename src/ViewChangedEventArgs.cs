@@ -1,0 +1,7 @@
+using System;
+
+namespace ceTe.DynamicPDF.Viewer {
+
+    internal class ViewChangedEventArgs : EventArgs {
+    }
+}

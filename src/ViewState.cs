@@ -1,0 +1,5 @@
+namespace ceTe.DynamicPDF.Viewer {
+
+    internal class ViewState {
+    }
+}
