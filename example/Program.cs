@@ -12,7 +12,7 @@ internal static class Program {
 
     private static int Main(string[] args) {
         if (args.Length != 4) {
-            Console.Error.WriteLine("usage: Example FILE.pdf SinglePage|FacingPage|CoverFacingPage SCALE VERTICAL-POSITION");
+            Console.Error.WriteLine("usage: Example FILE.pdf SinglePage|FacingPage|CoverFacingPage|FacingPageContinuous|CoverFacingPageContinuous SCALE VERTICAL-POSITION");
             return 2;
         }
         PageDisplayMode mode = Enum.Parse<PageDisplayMode>(args[1]);

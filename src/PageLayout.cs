@@ -229,9 +229,11 @@ internal partial class PageLayout {
                 SetScale(scale);
                 break;
             case PageDisplayMode.FacingPage:
+            case PageDisplayMode.FacingPageContinuous:
                 SetSingleScale(scale);
                 break;
             case PageDisplayMode.CoverFacingPage:
+            case PageDisplayMode.CoverFacingPageContinuous:
                 SetEvenScale(scale);
                 break;
         }
@@ -282,6 +284,12 @@ internal partial class PageLayout {
                 break;
             case PageDisplayMode.CoverFacingPage:
                 CalculateCoverFacingPageLayout(ref horizontalPosition, ref verticalPosition);
+                break;
+            case PageDisplayMode.FacingPageContinuous:
+                CalculateContinuousPageLayout(ref horizontalPosition, ref verticalPosition, false);
+                break;
+            case PageDisplayMode.CoverFacingPageContinuous:
+                CalculateContinuousPageLayout(ref horizontalPosition, ref verticalPosition, true);
                 break;
         }
         _HorizontalOffset = horizontalPosition;
@@ -370,9 +378,11 @@ internal partial class PageLayout {
         int otherPageIndex = -1;
         switch (_PageDisplayMode) {
             case PageDisplayMode.FacingPage:
+            case PageDisplayMode.FacingPageContinuous:
                 otherPageIndex = pageIndex ^ 1;
                 break;
             case PageDisplayMode.CoverFacingPage:
+            case PageDisplayMode.CoverFacingPageContinuous:
                 if (pageIndex % 2 == 1) {
                     otherPageIndex = pageIndex + 1;
                 }
@@ -805,6 +815,92 @@ internal partial class PageLayout {
         _CurrentPageIndex = leftPageIndex;
         _SecondPageIndex = rightPageIndex;
         this.UpdateVisibleArea(rowHeight, verticalPosition, rowWidth, true, 2);
+    }
+
+    /// <summary>
+    /// Continuous side-by-side layout. From the row at verticalPosition down to the client bottom,
+    /// each row is clipped with the pages aligned in the columns and centered in the row height,
+    /// and placed below the height the rows above used. A position past the document end is
+    /// pulled back so the last row ends at the client bottom.
+    /// </summary>
+    private void CalculateContinuousPageLayout(ref int horizontalPosition, ref int verticalPosition, bool isCoverMode) {
+        bool leftVisible = true;
+        bool rightVisible = true;
+        int leftPageIndex = -1;
+        int rightPageIndex = -1;
+        // Each column already holds its outer border.
+        int rowWidth = _LeftColumnWidth + _HorizontalSpace + _RightColumnWidth;
+        int maxVerticalPosition = Math.Max(_PageHeightSum - _ClientRectangle.Height, 0);
+        if (verticalPosition > maxVerticalPosition) {
+            verticalPosition = maxVerticalPosition;
+        }
+
+        if (isCoverMode) {
+            this.InitialiseBoolAndInt(ref leftVisible, ref rightVisible, ref leftPageIndex, ref rightPageIndex, verticalPosition);
+        }
+        else {
+            this.InitialiseBoolAndIntModeSingle(ref leftVisible, ref rightVisible, ref leftPageIndex, ref rightPageIndex, verticalPosition);
+        }
+        // The first row gives the ratio, the current and second page and the reported row height.
+        this._PageToViewRatio = (float)(verticalPosition - _PageVerticalPositions[leftPageIndex]) / (float)_PageHeights[leftPageIndex];
+        _CurrentPageIndex = leftPageIndex;
+        _SecondPageIndex = rightPageIndex;
+        int rowHeight = _PageHeights[leftPageIndex] + _VerticalSpace;
+        if (rightPageIndex != -1) {
+            rowHeight = Math.Max(_PageHeights[leftPageIndex], _PageHeights[rightPageIndex]) + _VerticalSpace;
+        }
+
+        _PageRectangles.Clear();
+        int rowPosition = verticalPosition;
+        int usedHeight = 0;
+        while (usedHeight < _ClientRectangle.Height && leftPageIndex < _PageCount) {
+            int leftSourceX = 0;
+            int rightSourceX = 0;
+            int leftWidth = 0;
+            int rightWidth = 0;
+            int leftSourceY = 0;
+            int rightSourceY = 0;
+            int leftHeight = 0;
+            int rightHeight = 0;
+            int destinationX = 0;
+            int leftDestinationY = 0;
+            int rightDestinationY = 0;
+            int leftBottomGap = 0;
+
+            this.CalculateHorizontalColumnBorders(ref rightVisible, ref leftVisible, ref leftSourceX, ref rightSourceX, ref leftWidth, ref rightWidth, leftPageIndex, rightPageIndex, ref horizontalPosition, ref destinationX, isCoverMode, rowWidth);
+            this.CalculateCenteredVerticalPairBorders(ref rightVisible, ref leftVisible, ref leftSourceY, ref rightSourceY, ref leftHeight, ref rightHeight, _VerticalSpace, leftPageIndex, rightPageIndex, rowPosition, _ClientRectangle.Height - usedHeight, ref leftDestinationY, ref rightDestinationY, ref leftBottomGap);
+
+            if (leftVisible && leftWidth > 0 && leftHeight > 0) {
+                float leftScale = (float)_PageSizes[leftPageIndex] / (float)_OriginalPageSizes[leftPageIndex];
+                _PageRectangles.Add(new PageLayoutItem(leftPageIndex, new Point(leftSourceX, leftSourceY), new Point(destinationX, usedHeight + leftDestinationY), new Size(leftWidth, leftHeight), leftScale));
+            }
+            if (rightVisible) {
+                destinationX = leftWidth + destinationX;
+                if (leftVisible) {
+                    destinationX = _HorizontalSpace + destinationX;
+                }
+                if (rightWidth > 0 && rightHeight > 0) {
+                    float rightScale = (float)_PageSizes[rightPageIndex] / (float)_OriginalPageSizes[rightPageIndex];
+                    _PageRectangles.Add(new PageLayoutItem(rightPageIndex, new Point(rightSourceX, rightSourceY), new Point(destinationX, usedHeight + rightDestinationY), new Size(rightWidth, rightHeight), rightScale));
+                }
+            }
+
+            _LastVisiblePageIndex = leftPageIndex;
+            if (rightPageIndex != -1) {
+                _LastVisiblePageIndex = rightPageIndex;
+            }
+            usedHeight = usedHeight + leftDestinationY + leftHeight + leftBottomGap;
+
+            // The next row starts at the page after this row's last page, at its row top.
+            leftPageIndex = _LastVisiblePageIndex + 1;
+            rightPageIndex = leftPageIndex + 1 < _PageCount ? leftPageIndex + 1 : -1;
+            leftVisible = true;
+            rightVisible = rightPageIndex != -1;
+            if (leftPageIndex < _PageCount) {
+                rowPosition = _PageVerticalPositions[leftPageIndex];
+            }
+        }
+        this.UpdateVisibleArea(rowHeight, verticalPosition, rowWidth, isCoverMode, 2);
     }
 
     /// <summary>

@@ -161,9 +161,11 @@ internal partial class PageLayout2 {
 				layoutSingleColumn(scale);
 				break;
 			case PageDisplayMode.FacingPage:
+			case PageDisplayMode.FacingPageContinuous:
 				layoutFacingPages(scale);
 				break;
 			case PageDisplayMode.CoverFacingPage:
+			case PageDisplayMode.CoverFacingPageContinuous:
 				layoutCoverPages(scale);
 				break;
 		}
@@ -231,6 +233,12 @@ internal partial class PageLayout2 {
 				break;
 			case PageDisplayMode.CoverFacingPage:
 				locateCoverPages(ref scrollX, ref scrollY);
+				break;
+			case PageDisplayMode.FacingPageContinuous:
+				locateContinuousPages(ref scrollX, ref scrollY, false);
+				break;
+			case PageDisplayMode.CoverFacingPageContinuous:
+				locateContinuousPages(ref scrollX, ref scrollY, true);
 				break;
 		}
 	}
@@ -657,6 +665,82 @@ internal partial class PageLayout2 {
 		this._topPageIndex = firstIndex;
 		this._middlePageIndex = secondIndex;
 		updateViewChange(rowHeight, scrollY, rowWidth, true, 2);
+	}
+
+	/// <summary>
+	/// Determines the visible parts of the pages in the continuous facing modes: the rows from the
+	/// scroll position down to the viewport bottom, aligned on the columns.
+	/// </summary>
+	private void locateContinuousPages(ref int scrollX, ref int scrollY, bool coverMode) {
+		bool firstVisible = true;
+		bool secondVisible = true;
+		int firstIndex = -1;
+		int secondIndex = -1;
+		// Each column already holds its outer border.
+		int rowWidth = _leftColumnWidth + _xDistanceBetweenPages + _rightColumnWidth;
+
+		// Past the end the position is pulled back, so the last row ends at the viewport bottom.
+		int maxScrollY = _totalImageHeight - _viewportBounds.Height;
+		if (maxScrollY < 0)
+			maxScrollY = 0;
+		if (scrollY > maxScrollY)
+			scrollY = maxScrollY;
+
+		if (coverMode)
+			findCoverRow(ref firstVisible, ref secondVisible, ref firstIndex, ref secondIndex, scrollY);
+		else
+			findFacingRow(ref firstVisible, ref secondVisible, ref firstIndex, ref secondIndex, scrollY);
+		// The first row gives the proportion, the top and middle page and the reported row height.
+		_proportion = (float)(scrollY - _yOffsets[firstIndex]) / _scaledPageHeights[firstIndex];
+		this._topPageIndex = firstIndex;
+		this._middlePageIndex = secondIndex;
+		int rowHeight = _scaledPageHeights[firstIndex] + _yDistanceBetweenPages;
+		if (secondIndex != -1)
+			rowHeight = System.Math.Max(_scaledPageHeights[firstIndex], _scaledPageHeights[secondIndex]) + _yDistanceBetweenPages;
+
+		this._viewingLocations.Clear();
+		int rowY = scrollY;
+		int usedHeight = 0;
+
+		while (usedHeight < _viewportBounds.Height && firstIndex < _numPages) {
+			int sourceX1 = 0, sourceX2 = 0, sourceY1 = 0, sourceY2 = 0;
+			int width1 = 0, width2 = 0, height1 = 0, height2 = 0;
+			int targetX = 0, targetY1 = 0, targetY2 = 0, bottomGap = 0;
+
+			computeHorizontalAligned(ref secondVisible, ref firstVisible, ref sourceX1, ref sourceX2, ref width1, ref width2, firstIndex, secondIndex, ref scrollX, ref targetX, coverMode, rowWidth);
+			computeVerticalCentered(ref secondVisible, ref firstVisible, ref sourceY1, ref sourceY2, ref height1, ref height2, _yDistanceBetweenPages, firstIndex, secondIndex, rowY, _viewportBounds.Height - usedHeight, ref targetY1, ref targetY2, ref bottomGap);
+
+			int x = targetX;
+			if (firstVisible && width1 > 0 && height1 > 0) {
+				double scaledWidth = Convert.ToSingle(_scaledPageWidths[firstIndex]);
+				float pageScale = (float)(scaledWidth / Convert.ToSingle(_pageWidths[firstIndex]));
+				this._viewingLocations.Add(new PageLayoutItem(firstIndex, new System.Drawing.Point(sourceX1, sourceY1), new System.Drawing.Point(x, usedHeight + targetY1), new System.Drawing.Size(width1, height1), pageScale));
+			}
+			if (secondVisible) {
+				x = width1 + x;
+				if (firstVisible)
+					x = _xDistanceBetweenPages + x;
+				if (width2 > 0 && height2 > 0) {
+					double scaledWidth = Convert.ToSingle(_scaledPageWidths[secondIndex]);
+					float pageScale = (float)(scaledWidth / Convert.ToSingle(_pageWidths[secondIndex]));
+					this._viewingLocations.Add(new PageLayoutItem(secondIndex, new System.Drawing.Point(sourceX2, sourceY2), new System.Drawing.Point(x, usedHeight + targetY2), new System.Drawing.Size(width2, height2), pageScale));
+				}
+			}
+
+			this._bottomPageIndex = firstIndex;
+			if (secondIndex != -1)
+				this._bottomPageIndex = secondIndex;
+			usedHeight = usedHeight + targetY1 + height1 + bottomGap;
+
+			// The next row starts at the page after this row's last page, at its row top.
+			firstIndex = this._bottomPageIndex + 1;
+			secondIndex = firstIndex + 1 < _numPages ? firstIndex + 1 : -1;
+			firstVisible = true;
+			secondVisible = secondIndex != -1;
+			if (firstIndex < _numPages)
+				rowY = _yOffsets[firstIndex];
+		}
+		updateViewChange(rowHeight, scrollY, rowWidth, coverMode, 2);
 	}
 
 	/// <summary>

@@ -96,4 +96,38 @@ public class PageLayout2Tests {
 
         Assert.InRange(layout.LastScrollLoad, before, DateTime.Now.Ticks);
     }
+
+    [Fact]
+    public void LocateContinuousPagesShowsTheRowsOneBelowTheOther() {
+        PageLayout2 layout = TestPdf.Layout2(PageDisplayMode.CoverFacingPageContinuous, 0.5f, TestPdf.Sample);
+        int scrollX = 0;
+        int scrollY = 0;
+
+        layout.LocatePages(ref scrollX, ref scrollY);
+
+        // The cover is centred across both columns, and row (1, 2) starts below its 406.
+        PageLayoutItem[] items = Items(layout);
+        Assert.Equal(new[] { 0, 1, 2 }, items.Select(item => item.PageIndex));
+        Assert.Equal(new[] { 247, 31, 462 }, items.Select(item => item.Destination.X));
+        Assert.Equal(new[] { 5, 406 + 54, 406 + 5 }, items.Select(item => item.Destination.Y));
+        Assert.Equal(new[] { 396, 140, 189 }, items.Select(item => item.Size.Height));
+        Assert.Equal((0, -1, 2), (layout.TopPageIndex, layout.MiddlePageIndex, layout.BottomPageIndex));
+        ViewChangeArgs change = layout.ViewChange;
+        Assert.Equal((406, 0, 757, true, 2), (change.RowHeight, change.VerticalPosition, change.RowWidth, change.IsCoverMode, change.PagesPerRow));
+    }
+
+    [Fact]
+    public void LocateContinuousPagesPullsBackPastTheEnd() {
+        PageLayout2 layout = TestPdf.Layout2(PageDisplayMode.FacingPageContinuous, 0.5f, TestPdf.Sample);
+        int scrollX = 0;
+        int scrollY = 10000;
+
+        layout.LocatePages(ref scrollX, ref scrollY);
+
+        PageLayoutItem[] items = Items(layout);
+        Assert.Equal(643, scrollY);
+        Assert.Equal(new[] { 2, 3, 4 }, items.Select(item => item.PageIndex));
+        Assert.Equal(600 - 5, items[2].Destination.Y + items[2].Size.Height);
+        Assert.Equal((2, 3, 4), (layout.TopPageIndex, layout.MiddlePageIndex, layout.BottomPageIndex));
+    }
 }

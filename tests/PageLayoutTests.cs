@@ -168,4 +168,58 @@ public class PageLayoutTests {
         Assert.Equal(new[] { 570, 595 }, items.Select(item => item.Size.Height));
         Assert.Equal(new[] { 612, 168 }, items.Select(item => item.Size.Width));
     }
+
+    [Fact]
+    public void ContinuousScrollShowsTheRowsOneBelowTheOther() {
+        PageLayout layout = TestPdf.Layout(PageDisplayMode.FacingPageContinuous, 0.5f, TestPdf.Sample);
+        ViewChangeArgs change = null;
+        layout.ViewChanged += delegate(object sender, ViewChangeArgs args) {
+            change = args;
+        };
+
+        layout.ScrollTo(0, 0, true);
+
+        // Row (0, 1) is 406 high, so row (2, 3) starts there, cut at the client bottom.
+        PageLayoutItem[] items = Items(layout);
+        Assert.Equal(new[] { 0, 1, 2, 3 }, items.Select(item => item.PageIndex));
+        Assert.Equal(new[] { 31, 347, 31, 347 }, items.Select(item => item.Destination.X));
+        Assert.Equal(new[] { 5, 54, 406 + 17, 406 + 5 }, items.Select(item => item.Destination.Y));
+        Assert.Equal(new[] { 396, 297, 177, 189 }, items.Select(item => item.Size.Height));
+        Assert.Equal(0, layout.CurrentPageIndex);
+        Assert.Equal((406, 0, 316 + 10 + 431, false, 2), (change.RowHeight, change.VerticalPosition, change.RowWidth, change.IsCoverMode, change.PagesPerRow));
+        Assert.False(layout.CanShowPage(1));
+    }
+
+    [Fact]
+    public void ContinuousScrollPastTheEndEndsTheLastRowAtTheClientBottom() {
+        PageLayout layout = TestPdf.Layout(PageDisplayMode.FacingPageContinuous, 0.5f, TestPdf.Sample);
+        ViewChangeArgs change = null;
+        layout.ViewChanged += delegate(object sender, ViewChangeArgs args) {
+            change = args;
+        };
+
+        layout.ScrollTo(0, 10000, true);
+
+        // The document is 1243 high: 643 is the last position, and page 4's row ends at 600.
+        PageLayoutItem[] items = Items(layout);
+        Assert.Equal(643, change.VerticalPosition);
+        Assert.Equal(new[] { 2, 3, 4 }, items.Select(item => item.PageIndex));
+        Assert.Equal(600 - 5, items[2].Destination.Y + items[2].Size.Height);
+        Assert.Equal(2, layout.CurrentPageIndex);
+    }
+
+    [Fact]
+    public void ContinuousCoverRowIsCentredAcrossBothColumns() {
+        PageLayout layout = TestPdf.Layout(PageDisplayMode.CoverFacingPageContinuous, 1, TestPdf.Sample);
+
+        layout.ScrollTo(0, 0, true);
+
+        // The columns are 852 and 622 wide with 10 between: the 612 cover starts at 436.
+        PageLayoutItem cover = Items(layout).Single();
+        Assert.Equal(0, cover.PageIndex);
+        Assert.Equal(436, cover.Destination.X);
+        Assert.Equal(800 - 436, cover.Size.Width);
+        Assert.True(layout.CanShowPage(1));
+        Assert.False(layout.CanShowPage(2));
+    }
 }
