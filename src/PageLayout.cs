@@ -126,7 +126,7 @@ internal partial class PageLayout {
         }
     }
 
-    private void UpdateVisibleArea(int rowHeight, int verticalPosition, int rowWidth, bool isCoverMode, int pagesPerRow) {
+    private void UpdateVisibleArea(int rowHeight, int verticalPosition, int rowWidth, [MarshalAs(UnmanagedType.U1)] bool isCoverMode, int pagesPerRow) {
         _ViewChangeArgs = new ViewChangeArgs(rowHeight, verticalPosition, rowWidth, isCoverMode, pagesPerRow);
         OnViewChanged(this, _ViewChangeArgs);
     }
@@ -274,7 +274,7 @@ internal partial class PageLayout {
     /// Lays out the row at the position for the display mode and keeps the clamped offsets. Only a
     /// vertical change counts as a scroll for LastScrollTime.
     /// </summary>
-    private void SetScrollPositionInternal(int horizontalPosition, int verticalPosition, bool isVerticalChanged) {
+    private void SetScrollPositionInternal(int horizontalPosition, int verticalPosition, [MarshalAs(UnmanagedType.U1)] bool isVerticalChanged) {
         switch (_PageDisplayMode) {
             case PageDisplayMode.SinglePage:
                 CalculateSinglePageLayout(ref horizontalPosition, ref verticalPosition);
@@ -823,7 +823,7 @@ internal partial class PageLayout {
     /// and placed below the height the rows above used. A position past the document end is
     /// pulled back so the last row ends at the client bottom.
     /// </summary>
-    private void CalculateContinuousPageLayout(ref int horizontalPosition, ref int verticalPosition, bool isCoverMode) {
+    private void CalculateContinuousPageLayout(ref int horizontalPosition, ref int verticalPosition, [MarshalAs(UnmanagedType.U1)] bool isCoverMode) {
         bool leftVisible = true;
         bool rightVisible = true;
         int leftPageIndex = -1;
