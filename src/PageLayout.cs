@@ -726,14 +726,9 @@ internal partial class PageLayout {
             }
         }
         if (rightVisible) {
-            // The right page starts after the left page's visible width plus the gap. When the
-            // left page is hidden, the gap is already part of destinationX.
-            if (leftVisible) {
-                destinationX = _HorizontalSpace + leftWidth + destinationX;
-            }
-            else {
-                destinationX = leftWidth + destinationX;
-            }
+            // The right page starts after the left page's visible width plus the gap, also when
+            // the left page is scrolled out of view vertically.
+            destinationX = _HorizontalSpace + leftWidth + destinationX;
             if (rightWidth > 0 && rightHeight > 0) {
                 float rightScale = (float)_PageSizes[rightPageIndex] / (float)_OriginalPageSizes[rightPageIndex];
                 _PageRectangles.Add(new PageLayoutItem(rightPageIndex, new Point(rightSourceX, rightSourceY), new Point(destinationX, rightDestinationY), new Size(rightWidth, rightHeight), rightScale));
@@ -800,7 +795,7 @@ internal partial class PageLayout {
             }
         }
         if (rightVisible) {
-            // The gap is always added here, unlike the non-cover layout.
+            // The gap is always added here, as in the non-cover layout.
             destinationX = _HorizontalSpace + leftWidth + destinationX;
             if (rightWidth > 0 && rightHeight > 0) {
                 float rightScale = (float)_PageSizes[rightPageIndex] / (float)_OriginalPageSizes[rightPageIndex];
@@ -875,10 +870,7 @@ internal partial class PageLayout {
                 _PageRectangles.Add(new PageLayoutItem(leftPageIndex, new Point(leftSourceX, leftSourceY), new Point(destinationX, usedHeight + leftDestinationY), new Size(leftWidth, leftHeight), leftScale));
             }
             if (rightVisible) {
-                destinationX = leftWidth + destinationX;
-                if (leftVisible) {
-                    destinationX = _HorizontalSpace + destinationX;
-                }
+                destinationX = _HorizontalSpace + leftWidth + destinationX;
                 if (rightWidth > 0 && rightHeight > 0) {
                     float rightScale = (float)_PageSizes[rightPageIndex] / (float)_OriginalPageSizes[rightPageIndex];
                     _PageRectangles.Add(new PageLayoutItem(rightPageIndex, new Point(rightSourceX, rightSourceY), new Point(destinationX, usedHeight + rightDestinationY), new Size(rightWidth, rightHeight), rightScale));

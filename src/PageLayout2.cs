@@ -581,13 +581,8 @@ internal partial class PageLayout2 {
 			}
 		}
 		if (secondVisible) {
-			// Without a visible first page, its gap is not added.
-			if (firstVisible) {
-				x = _xDistanceBetweenPages + width1 + x;
-			}
-			else {
-				x = width1 + x;
-			}
+			// The gap is added also when the first page is scrolled out of view vertically.
+			x = _xDistanceBetweenPages + width1 + x;
 			if (width2 > 0 && height2 > 0) {
 				double scaledWidth = Convert.ToSingle(_scaledPageWidths[secondIndex]);
 				float pageScale = (float)(scaledWidth / Convert.ToSingle(_pageWidths[secondIndex]));
@@ -717,9 +712,7 @@ internal partial class PageLayout2 {
 				this._viewingLocations.Add(new PageLayoutItem(firstIndex, new System.Drawing.Point(sourceX1, sourceY1), new System.Drawing.Point(x, usedHeight + targetY1), new System.Drawing.Size(width1, height1), pageScale));
 			}
 			if (secondVisible) {
-				x = width1 + x;
-				if (firstVisible)
-					x = _xDistanceBetweenPages + x;
+				x = _xDistanceBetweenPages + width1 + x;
 				if (width2 > 0 && height2 > 0) {
 					double scaledWidth = Convert.ToSingle(_scaledPageWidths[secondIndex]);
 					float pageScale = (float)(scaledWidth / Convert.ToSingle(_pageWidths[secondIndex]));

@@ -73,6 +73,23 @@ public class PageLayout2Tests {
         Assert.Equal((431, 406, 634, false, 2), (change.RowHeight, change.VerticalPosition, change.RowWidth, change.IsCoverMode, change.PagesPerRow));
     }
 
+    [Theory]
+    [InlineData(nameof(PageDisplayMode.FacingPage))]
+    [InlineData(nameof(PageDisplayMode.FacingPageContinuous))]
+    public void LocatePagesKeepsTheSecondPageWhenTheShorterFirstScrollsOut(string mode) {
+        PageLayout2 layout = TestPdf.Layout2(Enum.Parse<PageDisplayMode>(mode), 1, 300, 100, 300, 1500);
+        int scrollX = 0;
+        int scrollY = 200;
+
+        // The 100 high first page is centred in the 1510 high row, from 705 to 805.
+        layout.LocatePages(ref scrollX, ref scrollY);
+        Assert.Equal(new[] { 95, 405 }, Items(layout).Select(item => item.Destination.X));
+        scrollY = 850;
+        layout.LocatePages(ref scrollX, ref scrollY);
+        PageLayoutItem second = Items(layout).Single();
+        Assert.Equal((1, 405), (second.PageIndex, second.Destination.X));
+    }
+
     [Fact]
     public void LocateSinglePageRefreshesTheViewChange() {
         PageLayout2 layout = TestPdf.Layout2(PageDisplayMode.SinglePage, 1, TestPdf.Sample);

@@ -169,6 +169,20 @@ public class PageLayoutTests {
         Assert.Equal(new[] { 612, 168 }, items.Select(item => item.Size.Width));
     }
 
+    [Theory]
+    [InlineData(nameof(PageDisplayMode.FacingPage))]
+    [InlineData(nameof(PageDisplayMode.FacingPageContinuous))]
+    public void RightPageKeepsItsPlaceWhenTheShorterLeftPageScrollsOut(string mode) {
+        PageLayout layout = TestPdf.Layout(Enum.Parse<PageDisplayMode>(mode), 1, 300, 100, 300, 1500);
+
+        // The 100 high left page is centred in the 1510 high row, from 705 to 805.
+        layout.ScrollTo(0, 200, true);
+        Assert.Equal(new[] { 95, 405 }, Items(layout).Select(item => item.Destination.X));
+        layout.ScrollTo(0, 850, true);
+        PageLayoutItem right = Items(layout).Single();
+        Assert.Equal((1, 405), (right.PageIndex, right.Destination.X));
+    }
+
     [Fact]
     public void ContinuousScrollShowsTheRowsOneBelowTheOther() {
         PageLayout layout = TestPdf.Layout(PageDisplayMode.FacingPageContinuous, 0.5f, TestPdf.Sample);
