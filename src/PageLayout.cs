@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Collections;
 using System.Runtime.CompilerServices;
-using System.Runtime.InteropServices;
 
 using ceTe.DynamicPDF.Viewer;
 
@@ -126,7 +125,7 @@ internal partial class PageLayout {
         }
     }
 
-    private void UpdateVisibleArea(int rowHeight, int verticalPosition, int rowWidth, [MarshalAs(UnmanagedType.U1)] bool isCoverMode, int pagesPerRow) {
+    private void UpdateVisibleArea(int rowHeight, int verticalPosition, int rowWidth, bool isCoverMode, int pagesPerRow) {
         _ViewChangeArgs = new ViewChangeArgs(rowHeight, verticalPosition, rowWidth, isCoverMode, pagesPerRow);
         OnViewChanged(this, _ViewChangeArgs);
     }
@@ -266,7 +265,7 @@ internal partial class PageLayout {
         _LastScrollTime = d.Ticks;
     }
 
-    internal void ScrollTo(int horizontalValue, int verticalValue, [MarshalAs(UnmanagedType.U1)] bool isVerticalChanged) {
+    internal void ScrollTo(int horizontalValue, int verticalValue, bool isVerticalChanged) {
         this.SetScrollPositionInternal(horizontalValue, verticalValue, isVerticalChanged);
     }
 
@@ -274,7 +273,7 @@ internal partial class PageLayout {
     /// Lays out the row at the position for the display mode and keeps the clamped offsets. Only a
     /// vertical change counts as a scroll for LastScrollTime.
     /// </summary>
-    private void SetScrollPositionInternal(int horizontalPosition, int verticalPosition, [MarshalAs(UnmanagedType.U1)] bool isVerticalChanged) {
+    private void SetScrollPositionInternal(int horizontalPosition, int verticalPosition, bool isVerticalChanged) {
         switch (_PageDisplayMode) {
             case PageDisplayMode.SinglePage:
                 CalculateSinglePageLayout(ref horizontalPosition, ref verticalPosition);
@@ -312,7 +311,6 @@ internal partial class PageLayout {
         }
     }
 
-    [return: MarshalAs(UnmanagedType.U1)]
     internal bool CanShowPage(int pageIndex) {
         int temporaryPageIndex = GetPreviousVisiblePageIndex(pageIndex);
         if ((temporaryPageIndex != -1) && (pageIndex >= temporaryPageIndex)) {
@@ -325,7 +323,7 @@ internal partial class PageLayout {
     /// The index is clamped to [0, _PageCount - 1] before scrolling. _StartingPageIndex is
     /// remembered only when updateScrollBar is set.
     /// </summary>
-    internal void GoToPage(int pageIndex, [MarshalAs(UnmanagedType.U1)] bool updateScrollBar) {
+    internal void GoToPage(int pageIndex, bool updateScrollBar) {
         if (pageIndex < 0) {
             pageIndex = 0;
         }
@@ -818,7 +816,7 @@ internal partial class PageLayout {
     /// and placed below the height the rows above used. A position past the document end is
     /// pulled back so the last row ends at the client bottom.
     /// </summary>
-    private void CalculateContinuousPageLayout(ref int horizontalPosition, ref int verticalPosition, [MarshalAs(UnmanagedType.U1)] bool isCoverMode) {
+    private void CalculateContinuousPageLayout(ref int horizontalPosition, ref int verticalPosition, bool isCoverMode) {
         bool leftVisible = true;
         bool rightVisible = true;
         int leftPageIndex = -1;
@@ -900,7 +898,7 @@ internal partial class PageLayout {
     /// pair, after clamping horizontalPosition to rowWidth. A negative destinationX means the gap
     /// is scrolled partly off the left edge.
     /// </summary>
-    private void CalculateHorizontalPairBorders(ref bool rightVisible, ref bool leftVisible, ref int leftSourceX, ref int rightSourceX, ref int leftWidth, ref int rightWidth, int spacing, int leftPageIndex, int rightPageIndex, ref int horizontalPosition, ref int destinationX, [MarshalAs(UnmanagedType.U1)] bool isCoverMode, int rowWidth) {
+    private void CalculateHorizontalPairBorders(ref bool rightVisible, ref bool leftVisible, ref int leftSourceX, ref int rightSourceX, ref int leftWidth, ref int rightWidth, int spacing, int leftPageIndex, int rightPageIndex, ref int horizontalPosition, ref int destinationX, bool isCoverMode, int rowWidth) {
         int leftPageEnd = _PageSizes[leftPageIndex] + _HorizontalBorder;
         int rightPageStart = leftPageEnd + spacing;
         int viewRight = _ClientRectangle.Width + horizontalPosition;
@@ -1004,7 +1002,7 @@ internal partial class PageLayout {
     /// Column variant of the pair clipping. The left page is right-aligned in a column of width
     /// _LeftColumnWidth, so its start moves with the column rather than sitting at the border.
     /// </summary>
-    private void CalculateHorizontalColumnBorders(ref bool rightVisible, ref bool leftVisible, ref int leftSourceX, ref int rightSourceX, ref int leftWidth, ref int rightWidth, int leftPageIndex, int rightPageIndex, ref int horizontalPosition, ref int destinationX, [MarshalAs(UnmanagedType.U1)] bool isCoverMode, int rowWidth) {
+    private void CalculateHorizontalColumnBorders(ref bool rightVisible, ref bool leftVisible, ref int leftSourceX, ref int rightSourceX, ref int leftWidth, ref int rightWidth, int leftPageIndex, int rightPageIndex, ref int horizontalPosition, ref int destinationX, bool isCoverMode, int rowWidth) {
         int leftPageStart = _LeftColumnWidth - _PageSizes[leftPageIndex];
         destinationX = leftPageStart;
         int leftPageEnd = _PageSizes[leftPageIndex] + leftPageStart;
