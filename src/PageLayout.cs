@@ -229,11 +229,11 @@ internal partial class PageLayout {
                 break;
             case PageDisplayMode.FacingPage:
             case PageDisplayMode.FacingPageContinuous:
-                SetSingleScale(scale);
+                SetFacingScale(scale);
                 break;
             case PageDisplayMode.CoverFacingPage:
             case PageDisplayMode.CoverFacingPageContinuous:
-                SetEvenScale(scale);
+                SetCoverScale(scale);
                 break;
         }
     }
@@ -312,7 +312,7 @@ internal partial class PageLayout {
     }
 
     internal bool CanShowPage(int pageIndex) {
-        int temporaryPageIndex = GetPreviousVisiblePageIndex(pageIndex);
+        int temporaryPageIndex = GetRowPartnerPageIndex(pageIndex);
         if ((temporaryPageIndex != -1) && (pageIndex >= temporaryPageIndex)) {
             return false;
         }
@@ -351,11 +351,11 @@ internal partial class PageLayout {
 
     /// <summary>
     /// Returns the row top plus the page height plus one _VerticalSpace. When the page shares a row
-    /// with the index from GetPreviousVisiblePageIndex, the taller of the two heights is used, so
+    /// with the index from GetRowPartnerPageIndex, the taller of the two heights is used, so
     /// both pages end on the same bottom.
     /// </summary>
     internal int GetPageBottom(int pageIndex) {
-        int temp = GetPreviousVisiblePageIndex(pageIndex);
+        int temp = GetRowPartnerPageIndex(pageIndex);
         int pageHeight;
         if (temp == -1) {
             pageHeight = (int)_PageHeights[pageIndex] + _VerticalSpace + _PageVerticalPositions[pageIndex];
@@ -372,7 +372,7 @@ internal partial class PageLayout {
     /// <summary>
     /// The other page of pageIndex's row, or -1 when the page is alone in its row.
     /// </summary>
-    private int GetPreviousVisiblePageIndex(int pageIndex) {
+    private int GetRowPartnerPageIndex(int pageIndex) {
         int otherPageIndex = -1;
         switch (_PageDisplayMode) {
             case PageDisplayMode.FacingPage:
@@ -449,7 +449,7 @@ internal partial class PageLayout {
     /// left column and the odd index in the right. Column widths are the widest page in each
     /// column.
     /// </summary>
-    private void SetSingleScale(float scale) {
+    private void SetFacingScale(float scale) {
         _PageSizes[0] = (int)((double)_OriginalPageSizes[0] * scale);
         _PageHeights[0] = (int)((double)_OriginalPageHeights[0] * scale);
         _PageVerticalPositions[0] = 0;
@@ -505,7 +505,7 @@ internal partial class PageLayout {
     /// Cover layout. Page 0 has a row to itself, then pairs (1,2), (3,4) and so on follow, with the
     /// odd index on the left and the even index on the right.
     /// </summary>
-    private void SetEvenScale(float scale) {
+    private void SetCoverScale(float scale) {
         _PageSizes[0] = (int)((double)_OriginalPageSizes[0] * scale);
         _PageHeights[0] = (int)((double)_OriginalPageHeights[0] * scale);
         _PageVerticalPositions[0] = 0;
@@ -696,7 +696,7 @@ internal partial class PageLayout {
         int leftDestinationY = 0;
         int rightDestinationY = 0;
 
-        this.InitialiseBoolAndIntModeSingle(ref leftVisible, ref rightVisible, ref leftPageIndex, ref rightPageIndex, verticalPosition);
+        this.FindFacingRow(ref leftVisible, ref rightVisible, ref leftPageIndex, ref rightPageIndex, verticalPosition);
         // The ratio is measured against the left page of the row.
         this._PageToViewRatio = (float)(verticalPosition - _PageVerticalPositions[leftPageIndex]) / (float)_PageHeights[leftPageIndex];
 
@@ -763,7 +763,7 @@ internal partial class PageLayout {
         int leftDestinationY = 0;
         int rightDestinationY = 0;
 
-        this.InitialiseBoolAndInt(ref leftVisible, ref rightVisible, ref leftPageIndex, ref rightPageIndex, verticalPosition);
+        this.FindCoverRow(ref leftVisible, ref rightVisible, ref leftPageIndex, ref rightPageIndex, verticalPosition);
         this._PageToViewRatio = (float)(verticalPosition - _PageVerticalPositions[leftPageIndex]) / (float)_PageHeights[leftPageIndex];
 
         int rowWidth;
@@ -829,10 +829,10 @@ internal partial class PageLayout {
         }
 
         if (isCoverMode) {
-            this.InitialiseBoolAndInt(ref leftVisible, ref rightVisible, ref leftPageIndex, ref rightPageIndex, verticalPosition);
+            this.FindCoverRow(ref leftVisible, ref rightVisible, ref leftPageIndex, ref rightPageIndex, verticalPosition);
         }
         else {
-            this.InitialiseBoolAndIntModeSingle(ref leftVisible, ref rightVisible, ref leftPageIndex, ref rightPageIndex, verticalPosition);
+            this.FindFacingRow(ref leftVisible, ref rightVisible, ref leftPageIndex, ref rightPageIndex, verticalPosition);
         }
         // The first row gives the ratio, the current and second page and the reported row height.
         this._PageToViewRatio = (float)(verticalPosition - _PageVerticalPositions[leftPageIndex]) / (float)_PageHeights[leftPageIndex];
@@ -1225,7 +1225,7 @@ internal partial class PageLayout {
     /// page k + 1, so a position above that row falls in row (k - 1, k). At k = 0 that row is the
     /// cover alone.
     /// </summary>
-    private void InitialiseBoolAndInt(ref bool leftVisible, ref bool rightVisible, ref int leftPageIndex, ref int rightPageIndex, int verticalPosition) {
+    private void FindCoverRow(ref bool leftVisible, ref bool rightVisible, ref int leftPageIndex, ref int rightPageIndex, int verticalPosition) {
         leftPageIndex = -1;
         rightPageIndex = -1;
         leftVisible = true;
@@ -1274,7 +1274,7 @@ internal partial class PageLayout {
     /// Finds the row at verticalPosition when rows are (0,1), (2,3) and so on. The next row starts
     /// at index + 2.
     /// </summary>
-    private void InitialiseBoolAndIntModeSingle(ref bool leftVisible, ref bool rightVisible, ref int leftPageIndex, ref int rightPageIndex, int verticalPosition) {
+    private void FindFacingRow(ref bool leftVisible, ref bool rightVisible, ref int leftPageIndex, ref int rightPageIndex, int verticalPosition) {
         leftPageIndex = -1;
         rightPageIndex = -1;
         leftVisible = true;
