@@ -119,9 +119,9 @@ internal partial class PageLayout {
     private protected void OnViewChanged(object sender, ViewChangeArgs args) {
         // The delegate is copied into a local first, so a handler removed on another thread
         // between the null test and the call cannot cause a null invocation.
-        ViewChangedHandler handler1 = _ScrollViewportPositionEventHandler;
-        if (handler1 != null) {
-            handler1(sender, args);
+        ViewChangedHandler handler = _ScrollViewportPositionEventHandler;
+        if (handler != null) {
+            handler(sender, args);
         }
     }
 
@@ -261,8 +261,7 @@ internal partial class PageLayout {
     /// give elapsed time in 100-nanosecond units.
     /// </summary>
     internal void MarkUpdateTime() {
-        DateTime d = DateTime.Now;
-        _LastScrollTime = d.Ticks;
+        _LastScrollTime = DateTime.Now.Ticks;
     }
 
     internal void ScrollTo(int horizontalValue, int verticalValue, bool isVerticalChanged) {
@@ -312,8 +311,8 @@ internal partial class PageLayout {
     }
 
     internal bool CanShowPage(int pageIndex) {
-        int temporaryPageIndex = GetRowPartnerPageIndex(pageIndex);
-        if ((temporaryPageIndex != -1) && (pageIndex >= temporaryPageIndex)) {
+        int partnerPageIndex = GetRowPartnerPageIndex(pageIndex);
+        if ((partnerPageIndex != -1) && (pageIndex >= partnerPageIndex)) {
             return false;
         }
         return true;
@@ -355,18 +354,17 @@ internal partial class PageLayout {
     /// both pages end on the same bottom.
     /// </summary>
     internal int GetPageBottom(int pageIndex) {
-        int temp = GetRowPartnerPageIndex(pageIndex);
-        int pageHeight;
-        if (temp == -1) {
-            pageHeight = (int)_PageHeights[pageIndex] + _VerticalSpace + _PageVerticalPositions[pageIndex];
+        int partnerPageIndex = GetRowPartnerPageIndex(pageIndex);
+        int pageBottom;
+        if (partnerPageIndex == -1) {
+            pageBottom = _PageHeights[pageIndex] + _VerticalSpace + _PageVerticalPositions[pageIndex];
         }
         else {
-            int[] temp1 = _PageHeights;
-            int possibleHeight = _PageVerticalPositions[pageIndex] + Math.Max(temp1[pageIndex], temp1[temp]);
+            int rowBottom = _PageVerticalPositions[pageIndex] + Math.Max(_PageHeights[pageIndex], _PageHeights[partnerPageIndex]);
 
-            pageHeight = _VerticalSpace + possibleHeight;
+            pageBottom = _VerticalSpace + rowBottom;
         }
-        return pageHeight;
+        return pageBottom;
     }
 
     /// <summary>
@@ -405,23 +403,23 @@ internal partial class PageLayout {
     /// and _PageHeightSum 320. Requires _PageCount &gt;= 1.
     /// </summary>
     private void ApplyZoomToPages(Zoom zoom) {
-        float temporaryZoom = this.CalculateZoom(0, zoom);
-        _PageSizes[0] = (int)((double)_OriginalPageSizes[0] * temporaryZoom);
-        _PageHeights[0] = (int)((double)_OriginalPageHeights[0] * temporaryZoom);
+        float pageZoom = this.CalculateZoom(0, zoom);
+        _PageSizes[0] = (int)((double)_OriginalPageSizes[0] * pageZoom);
+        _PageHeights[0] = (int)((double)_OriginalPageHeights[0] * pageZoom);
         _PageVerticalPositions[0] = 0;
         // _MaxPageWidth is the widest scaled page plus a border on each side.
         _MaxPageWidth = _HorizontalBorder * 2 + _PageSizes[0];
         for (int index = 1; index < _PageCount; index++) {
-            temporaryZoom = this.CalculateZoom(index, zoom);
-            _PageSizes[index] = (int)((double)_OriginalPageSizes[index] * temporaryZoom);
-            _PageHeights[index] = (int)((double)_OriginalPageHeights[index] * temporaryZoom);
+            pageZoom = this.CalculateZoom(index, zoom);
+            _PageSizes[index] = (int)((double)_OriginalPageSizes[index] * pageZoom);
+            _PageHeights[index] = (int)((double)_OriginalPageHeights[index] * pageZoom);
             _MaxPageWidth = System.Math.Max(_MaxPageWidth, (_HorizontalBorder * 2 + _PageSizes[index]));
             _PageVerticalPositions[index] = _PageHeights[index - 1] + _PageVerticalPositions[index - 1] + _VerticalSpace;
         }
 
-        int currentPageIndex = _PageCount - 1;
+        int lastPageIndex = _PageCount - 1;
         // _PageHeightSum includes one trailing _VerticalSpace below the last page.
-        _PageHeightSum = _PageVerticalPositions[currentPageIndex] + _PageHeights[currentPageIndex] + _VerticalSpace;
+        _PageHeightSum = _PageVerticalPositions[lastPageIndex] + _PageHeights[lastPageIndex] + _VerticalSpace;
     }
 
     /// <summary>
@@ -440,8 +438,8 @@ internal partial class PageLayout {
             _PageVerticalPositions[scaleIndex] = _PageHeights[scaleIndex - 1] + _PageVerticalPositions[scaleIndex - 1] + _VerticalSpace;
         }
 
-        int zoomPageIndex = _PageCount - 1;
-        _PageHeightSum = _PageVerticalPositions[zoomPageIndex] + _PageHeights[zoomPageIndex] + _VerticalSpace;
+        int lastPageIndex = _PageCount - 1;
+        _PageHeightSum = _PageVerticalPositions[lastPageIndex] + _PageHeights[lastPageIndex] + _VerticalSpace;
     }
 
     /// <summary>
@@ -534,23 +532,22 @@ internal partial class PageLayout {
             _PageVerticalPositions[evenPageIndex] = _PageVerticalPositions[evenPageIndex - 1];
         }
 
-        int oddPageIndex = _PageCount;
+        int pageCount = _PageCount;
         // An even count leaves the last page alone in the left column, below the final full pair.
         // With two pages, that page sits directly under the cover.
-        if (oddPageIndex % 2 == 0 && oddPageIndex > 1) {
-            int lastPageIndex = oddPageIndex - 1;
+        if (pageCount % 2 == 0 && pageCount > 1) {
+            int lastPageIndex = pageCount - 1;
             _PageSizes[lastPageIndex] = (int)((double)_OriginalPageSizes[lastPageIndex] * scale);
             _PageHeights[lastPageIndex] = (int)((double)_OriginalPageHeights[lastPageIndex] * scale);
             _LeftColumnWidth = Math.Max(_LeftColumnWidth, _PageSizes[_PageCount - 1]);
-            if (oddPageIndex == 2) {
+            if (pageCount == 2) {
                 _PageVerticalPositions[1] = _PageHeights[0] + _VerticalSpace;
             }
             else {
-                _PageVerticalPositions[oddPageIndex - 1] = _VerticalSpace + _PageVerticalPositions[oddPageIndex - 3] + Math.Max(_PageHeights[oddPageIndex - 3], _PageHeights[oddPageIndex - 2]);
+                _PageVerticalPositions[pageCount - 1] = _VerticalSpace + _PageVerticalPositions[pageCount - 3] + Math.Max(_PageHeights[pageCount - 3], _PageHeights[pageCount - 2]);
             }
         }
 
-        int pageCount = _PageCount;
         // With one page, the sum set from the cover row above is kept.
         if (pageCount != 1) {
             if (pageCount % 2 == 0) {
@@ -587,7 +584,7 @@ internal partial class PageLayout {
 
         // Horizontal scroll is limited so the right border of the page meets the right edge of the
         // client area.
-        int maxHorizontalPosition = Math.Max(_PageSizes[pageIndex] + (_HorizontalBorder << 1) - _ClientRectangle.Width, 0);
+        int maxHorizontalPosition = Math.Max(_PageSizes[pageIndex] + _HorizontalBorder * 2 - _ClientRectangle.Width, 0);
         if (horizontalPosition > maxHorizontalPosition) {
             horizontalPosition = maxHorizontalPosition;
         }
@@ -1253,7 +1250,6 @@ internal partial class PageLayout {
         // A position below the last row start uses the last row: a lone left page for an even
         // count, the final pair for an odd count.
         if (leftPageIndex == -1) {
-            pageCount = _PageCount;
             if (pageCount % 2 == 0) {
                 leftPageIndex = pageCount - 1;
                 rightVisible = false;
@@ -1299,7 +1295,6 @@ internal partial class PageLayout {
         }
 
         if (leftPageIndex == -1) {
-            pageCount = _PageCount;
             // An odd count ends with a lone left page, and an even count ends with a full pair.
             if (pageCount % 2 == 1) {
                 leftPageIndex = pageCount - 1;
