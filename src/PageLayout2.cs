@@ -190,9 +190,8 @@ internal partial class PageLayout2 {
 	/// Records the time of the last refresh.
 	/// </summary>
 	internal void RecordRefreshTime(){
-		DateTime dt2 = DateTime.Now;
 		// Ticks are 100-nanosecond units of local time.
-		_lastScrollLoad=dt2.Ticks;
+		_lastScrollLoad=DateTime.Now.Ticks;
 	}
 
 	internal void RefitScale(int minimumWidth, int maximumViewingWidth, bool allowResizeToMinimumWidth){
@@ -445,7 +444,7 @@ internal partial class PageLayout2 {
 
 		// Horizontal scrolling stops when the right border reaches the viewport edge, and the
 		// clamped value goes back to the caller.
-		int maxScrollX = (_pageBorderWidth << 1) - _viewportBounds.Width + _scaledPageWidths[index];
+		int maxScrollX = _pageBorderWidth * 2 - _viewportBounds.Width + _scaledPageWidths[index];
 		if (maxScrollX < 0)
 			maxScrollX = 0;
 		if (scrollX > maxScrollX)
@@ -521,14 +520,12 @@ internal partial class PageLayout2 {
 		_viewingLocations.Clear();
 
 		if (visibleWidth > 0 && visibleHeight > 0) {
-			double scaledWidth = Convert.ToSingle(_scaledPageWidths[index]);
 			// The item's scale comes from the rounded width, so it can differ slightly from the
 			// requested scale. Example: 595 at 0.333 gives 198 pixels and a scale of about
 			// 0.33277.
-			float pageScale = (float)(scaledWidth / Convert.ToSingle(_pageWidths[index]));
+			float pageScale = (float)_scaledPageWidths[index] / _pageWidths[index];
 
-			PageLayoutItem temp = new PageLayoutItem(index, new Point(sourceX, sourceY), new Point(targetX, targetY), new System.Drawing.Size(visibleWidth, visibleHeight), pageScale);
-			_viewingLocations.Add(temp);
+			_viewingLocations.Add(new PageLayoutItem(index, new Point(sourceX, sourceY), new Point(targetX, targetY), new System.Drawing.Size(visibleWidth, visibleHeight), pageScale));
 		}
 
 		this._topPageIndex = index;
@@ -574,8 +571,7 @@ internal partial class PageLayout2 {
 
 		if (firstVisible) {
 			if (width1 > 0 && height1 > 0) {
-				double scaledWidth = Convert.ToSingle(_scaledPageWidths[firstIndex]);
-				float pageScale = (float)(scaledWidth / Convert.ToSingle(_pageWidths[firstIndex]));
+				float pageScale = (float)_scaledPageWidths[firstIndex] / _pageWidths[firstIndex];
 				PageLayoutItem first = new PageLayoutItem(firstIndex, new System.Drawing.Point(sourceX1, sourceY1), new System.Drawing.Point(x, targetY1), new System.Drawing.Size(width1, height1), pageScale);
 				this._viewingLocations.Add(first);
 			}
@@ -584,8 +580,7 @@ internal partial class PageLayout2 {
 			// The gap is added also when the first page is scrolled out of view vertically.
 			x = _xDistanceBetweenPages + width1 + x;
 			if (width2 > 0 && height2 > 0) {
-				double scaledWidth = Convert.ToSingle(_scaledPageWidths[secondIndex]);
-				float pageScale = (float)(scaledWidth / Convert.ToSingle(_pageWidths[secondIndex]));
+				float pageScale = (float)_scaledPageWidths[secondIndex] / _pageWidths[secondIndex];
 				PageLayoutItem second = new PageLayoutItem(secondIndex, new System.Drawing.Point(sourceX2, sourceY2), new System.Drawing.Point(x, targetY2), new System.Drawing.Size(width2, height2), pageScale);
 				this._viewingLocations.Add(second);
 			}
@@ -638,8 +633,7 @@ internal partial class PageLayout2 {
 
 		if (firstVisible) {
 			if (width1 > 0 && height1 > 0) {
-				double scaledWidth = Convert.ToSingle(_scaledPageWidths[firstIndex]);
-				float pageScale = (float)(scaledWidth / Convert.ToSingle(_pageWidths[firstIndex]));
+				float pageScale = (float)_scaledPageWidths[firstIndex] / _pageWidths[firstIndex];
 				PageLayoutItem first = new PageLayoutItem(firstIndex, new System.Drawing.Point(sourceX1, sourceY1), new System.Drawing.Point(x, targetY1), new System.Drawing.Size(width1, height1), pageScale);
 				this._viewingLocations.Add(first);
 			}
@@ -647,8 +641,7 @@ internal partial class PageLayout2 {
 		if (secondVisible) {
 			x = _xDistanceBetweenPages + width1 + x;
 			if (width2 > 0 && height2 > 0) {
-				double scaledWidth = Convert.ToSingle(_scaledPageWidths[secondIndex]);
-				float pageScale = (float)(scaledWidth / Convert.ToSingle(_pageWidths[secondIndex]));
+				float pageScale = (float)_scaledPageWidths[secondIndex] / _pageWidths[secondIndex];
 				PageLayoutItem second = new PageLayoutItem(secondIndex, new System.Drawing.Point(sourceX2, sourceY2), new System.Drawing.Point(x, targetY2), new System.Drawing.Size(width2, height2), pageScale);
 				this._viewingLocations.Add(second);
 			}
@@ -707,15 +700,13 @@ internal partial class PageLayout2 {
 
 			int x = targetX;
 			if (firstVisible && width1 > 0 && height1 > 0) {
-				double scaledWidth = Convert.ToSingle(_scaledPageWidths[firstIndex]);
-				float pageScale = (float)(scaledWidth / Convert.ToSingle(_pageWidths[firstIndex]));
+				float pageScale = (float)_scaledPageWidths[firstIndex] / _pageWidths[firstIndex];
 				this._viewingLocations.Add(new PageLayoutItem(firstIndex, new System.Drawing.Point(sourceX1, sourceY1), new System.Drawing.Point(x, usedHeight + targetY1), new System.Drawing.Size(width1, height1), pageScale));
 			}
 			if (secondVisible) {
 				x = _xDistanceBetweenPages + width1 + x;
 				if (width2 > 0 && height2 > 0) {
-					double scaledWidth = Convert.ToSingle(_scaledPageWidths[secondIndex]);
-					float pageScale = (float)(scaledWidth / Convert.ToSingle(_pageWidths[secondIndex]));
+					float pageScale = (float)_scaledPageWidths[secondIndex] / _pageWidths[secondIndex];
 					this._viewingLocations.Add(new PageLayoutItem(secondIndex, new System.Drawing.Point(sourceX2, sourceY2), new System.Drawing.Point(x, usedHeight + targetY2), new System.Drawing.Size(width2, height2), pageScale));
 				}
 			}
