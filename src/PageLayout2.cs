@@ -339,24 +339,24 @@ internal partial class PageLayout2 {
 			counter=counter+2;
 		}
 
-		int r = _numPages;
+		int count = _numPages;
 
 		// With an odd count the last page has a row of its own in the left column, below the pair
-		// r-3, r-2. For five pages, page 4 sits below pages 2 and 3.
-		if ((r%2)==1) {
-			if (r>1){
-				_scaledPageWidths[r-1]=Convert.ToInt32(_pageWidths[r-1]*scale);
-				_scaledPageHeights[r-1]=Convert.ToInt32(_pageHeights[r-1]*scale);
-				_leftColumnWidth=System.Math.Max(_leftColumnWidth,_scaledPageWidths[r-1]);
-				_yOffsets[r-1]=_yOffsets[r-2]+System.Math.Max(_scaledPageHeights[r-3],_scaledPageHeights[r-2])+_yDistanceBetweenPages;
+		// count-3, count-2. For five pages, page 4 sits below pages 2 and 3.
+		if ((count%2)==1) {
+			if (count>1){
+				_scaledPageWidths[count-1]=Convert.ToInt32(_pageWidths[count-1]*scale);
+				_scaledPageHeights[count-1]=Convert.ToInt32(_pageHeights[count-1]*scale);
+				_leftColumnWidth=System.Math.Max(_leftColumnWidth,_scaledPageWidths[count-1]);
+				_yOffsets[count-1]=_yOffsets[count-2]+System.Math.Max(_scaledPageHeights[count-3],_scaledPageHeights[count-2])+_yDistanceBetweenPages;
 			}
 
-			_totalImageHeight=_yOffsets[r-1]+_scaledPageHeights[r-1]+_yDistanceBetweenPages;
+			_totalImageHeight=_yOffsets[count-1]+_scaledPageHeights[count-1]+_yDistanceBetweenPages;
 		}
 		else {
 			// With an even count the last row is a pair, so the taller of its two pages ends the
 			// image.
-			_totalImageHeight=_yOffsets[r-1]+System.Math.Max(_scaledPageHeights[r-1],_scaledPageHeights[r-2])+_yDistanceBetweenPages;
+			_totalImageHeight=_yOffsets[count-1]+System.Math.Max(_scaledPageHeights[count-1],_scaledPageHeights[count-2])+_yDistanceBetweenPages;
 		}
 
 		// The border is added once, after the widest page of each column is known.
@@ -398,26 +398,26 @@ internal partial class PageLayout2 {
 			counter=counter+2;
 		}
 
-		int r = _numPages;
+		int count = _numPages;
 
-		if (r%2==0 && r>1){
-			_scaledPageWidths[r-1]=Convert.ToInt32(_pageWidths[r-1]*scale);
-			_scaledPageHeights[r-1]=Convert.ToInt32(_pageHeights[r-1]*scale);
-			_leftColumnWidth=System.Math.Max(_leftColumnWidth,_scaledPageWidths[r-1]);
+		if (count%2==0 && count>1){
+			_scaledPageWidths[count-1]=Convert.ToInt32(_pageWidths[count-1]*scale);
+			_scaledPageHeights[count-1]=Convert.ToInt32(_pageHeights[count-1]*scale);
+			_leftColumnWidth=System.Math.Max(_leftColumnWidth,_scaledPageWidths[count-1]);
 
-			// A lone last page sits below the previous pair, whose left page is r-3. With two
+			// A lone last page sits below the previous pair, whose left page is count-3. With two
 			// pages the row above is the cover alone.
-			if (r==2)
+			if (count==2)
 				_yOffsets[1]=_scaledPageHeights[0]+_yDistanceBetweenPages;
 			else
-				_yOffsets[r-1]=_yOffsets[r-3]+System.Math.Max(_scaledPageHeights[r-3],_scaledPageHeights[r-2])+_yDistanceBetweenPages;
+				_yOffsets[count-1]=_yOffsets[count-3]+System.Math.Max(_scaledPageHeights[count-3],_scaledPageHeights[count-2])+_yDistanceBetweenPages;
 		}
 
-		if (r!=1){
-			if (r%2==0)
-				_totalImageHeight=_yOffsets[r-1]+_scaledPageHeights[r-1]+_yDistanceBetweenPages;
+		if (count!=1){
+			if (count%2==0)
+				_totalImageHeight=_yOffsets[count-1]+_scaledPageHeights[count-1]+_yDistanceBetweenPages;
 			else
-				_totalImageHeight=_yOffsets[r-1]+System.Math.Max(_scaledPageHeights[r-1],_scaledPageHeights[r-2])+_yDistanceBetweenPages;
+				_totalImageHeight=_yOffsets[count-1]+System.Math.Max(_scaledPageHeights[count-1],_scaledPageHeights[count-2])+_yDistanceBetweenPages;
 		}
 
 		_leftColumnWidth=_leftColumnWidth+_pageBorderWidth;
@@ -1092,7 +1092,6 @@ internal partial class PageLayout2 {
 		// scrollY is past the start of the last row. An even count ends in a lone page and an odd
 		// count in a full pair.
 		if (firstIndex == -1) {
-			count = _numPages;
 			if (count % 2 == 0) {
 				firstIndex = count - 1;
 				secondVisible = false;
@@ -1140,7 +1139,6 @@ internal partial class PageLayout2 {
 		}
 
 		if (firstIndex == -1) {
-			count = this._numPages;
 			// scrollY is past the start of the last row. An odd count ends in a lone page and an
 			// even count in a full pair.
 			if (count % 2 == 1) {
