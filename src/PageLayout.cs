@@ -459,18 +459,18 @@ internal partial class PageLayout {
             _RightColumnWidth = _PageSizes[1];
         }
 
-        // Each pair starts one _VerticalSpace below the taller page of the previous pair. Index -
-        // 1 and index - 2 are that previous pair.
-        for (int singlePageIndex = 2; singlePageIndex + 1 < _PageCount; singlePageIndex += 2) {
-            _PageSizes[singlePageIndex + 1] = (int)((double)_OriginalPageSizes[singlePageIndex + 1] * scale);
-            _PageHeights[singlePageIndex + 1] = (int)((double)_OriginalPageHeights[singlePageIndex + 1] * scale);
-            _PageSizes[singlePageIndex] = (int)((double)_OriginalPageSizes[singlePageIndex] * scale);
-            _PageHeights[singlePageIndex] = (int)((double)_OriginalPageHeights[singlePageIndex] * scale);
-            _LeftColumnWidth = Math.Max(_LeftColumnWidth, _PageSizes[singlePageIndex]);
-            _RightColumnWidth = Math.Max(_RightColumnWidth, _PageSizes[singlePageIndex + 1]);
-            int index = singlePageIndex - 1;
-            _PageVerticalPositions[singlePageIndex] = _VerticalSpace + _PageVerticalPositions[index] + Math.Max(_PageHeights[index - 1], _PageHeights[index]);
-            _PageVerticalPositions[singlePageIndex + 1] = _PageVerticalPositions[singlePageIndex];
+        // Each pair starts one _VerticalSpace below the taller page of the previous pair.
+        // leftPageIndex - 2 and leftPageIndex - 1 are that previous pair.
+        for (int leftPageIndex = 2; leftPageIndex + 1 < _PageCount; leftPageIndex += 2) {
+            _PageSizes[leftPageIndex + 1] = (int)((double)_OriginalPageSizes[leftPageIndex + 1] * scale);
+            _PageHeights[leftPageIndex + 1] = (int)((double)_OriginalPageHeights[leftPageIndex + 1] * scale);
+            _PageSizes[leftPageIndex] = (int)((double)_OriginalPageSizes[leftPageIndex] * scale);
+            _PageHeights[leftPageIndex] = (int)((double)_OriginalPageHeights[leftPageIndex] * scale);
+            _LeftColumnWidth = Math.Max(_LeftColumnWidth, _PageSizes[leftPageIndex]);
+            _RightColumnWidth = Math.Max(_RightColumnWidth, _PageSizes[leftPageIndex + 1]);
+            int index = leftPageIndex - 1;
+            _PageVerticalPositions[leftPageIndex] = _VerticalSpace + _PageVerticalPositions[index] + Math.Max(_PageHeights[index - 1], _PageHeights[index]);
+            _PageVerticalPositions[leftPageIndex + 1] = _PageVerticalPositions[leftPageIndex];
         }
 
         int pageCount = _PageCount;
